@@ -16,6 +16,7 @@ namespace KNmDchgcBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmDchgcWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmDchgcWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmDchgcWCF/AS_GetParams", ReplyAction="http://kactus/IKNmDchgcWCF/AS_GetParamsResponse")]
