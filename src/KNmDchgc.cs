@@ -42,8 +42,9 @@ namespace KNmDchgcBD
 
         #region IAppServer Members
         /// <summary>
-        /// Retries once after a communication failure or timeout, which resends the same Delta; a
-        /// second failure in the retry is not caught here and leaves as a plain .NET exception.
+        /// After a communication failure or timeout the channel is rebuilt and logged in again, but
+        /// the Delta is not sent again, as the server may already have applied it; the failure
+        /// reaches the caller as a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -61,25 +62,17 @@ namespace KNmDchgcBD
             {
                 throw new System.Runtime.InteropServices.COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException exc)
             {
-                //Si el servidor se cae por un reinicio, se intenta nuevamente
+                //Si el servidor se cae por un reinicio, se reconecta sin reenviar el Delta
                 InicializaServer();
-                object obTemp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obTemp == null)
-                    return System.DBNull.Value;
-                else
-                    return obTemp;
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + exc.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException exc)
             {
-                //Cuando excede el tiempo de espera, se intenta volver a pedir
+                //Cuando excede el tiempo de espera, se reconecta sin volver a pedir
                 InicializaServer();
-                object obTemp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obTemp == null)
-                    return System.DBNull.Value;
-                else
-                    return obTemp;
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
             }
             catch (Exception exc)
             {
@@ -299,10 +292,12 @@ namespace KNmDchgcBD
         #region IGatewayService Members
 
         /// <summary>
-        /// Replaces the channel without closing the previous one.
+        /// Aborts the previous channel, which may be faulted, before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            if (com != null)
+                (com as IClientChannel).Abort();
             g_valueA = valueA;
             g_valueB = valueB;
             com = new ServiceWrapper<IKNmDchgcWCF>(valueA, valueB).Channel;
@@ -332,14 +327,14 @@ namespace KNmDchgcBD
                 p_data_out = 0;
                 p_txtError = exc.Message;
 
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException exc)
             {
                 p_data_out = 0;
                 p_txtError = exc.Message;
 
-                return 0;
+                return 1;
             }
             catch (Exception exc)
             {
@@ -534,34 +529,17 @@ namespace KNmDchgcBD
             {
                 throw new System.Runtime.InteropServices.COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException exc)
             {
-                // EjecutarSQL is retried once after reconnecting and logging in again, so the
-                // statement may run twice when the first attempt reached the server before the
-                // connection failed.
+                // EjecutarSQL reconnects and logs in again but does not send the statement again,
+                // as it may have run on the server before the connection failed.
                 InicializaServer();
-
-                // The cast is repeated because p_dataIN from the try block is out of scope inside
-                // the catch.
-                object[] p_dataIN = (object[])pDataIN;
-
-                object[] pTemDataOUT;
-                int n = com.EjecutarSQL(p_dataIN, out pTemDataOUT, out pStError);
-
-                pDataOUT = pTemDataOUT;
-                return n;
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + exc.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException exc)
             {
                 InicializaServer();
-
-                object[] p_dataIN = (object[])pDataIN;
-
-                object[] pTemDataOUT;
-                int n = com.EjecutarSQL(p_dataIN, out pTemDataOUT, out pStError);
-
-                pDataOUT = pTemDataOUT;
-                return n;
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
             }
             catch (Exception exc)
             {
@@ -580,8 +558,7 @@ namespace KNmDchgcBD
         {
             Set_Appserver(g_valueA, g_valueB);
 
-            // If the login itself hits a communication failure it returns 0, not 1, so the retry
-            // proceeds on the new channel without an exception here.
+            // A login that hits a communication failure or timeout also returns 1.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);

@@ -161,8 +161,24 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
         using var gateway = Connect(restarted);
         restarted.Kill();
         restarted.Start();
-        Assert.Empty(Select(gateway, "SELECT name FROM sqlite_master"));
+        Assert.Empty((object[])gateway.AS_GetProviderNames());
         gateway.BuscarPathProgramaArreglo(null, "", "", "", out object path);
         Assert.Equal(new object[] { "/apps/PROG" }, path);
+    }
+
+    [Fact]
+    public void AWriteWhoseReplyIsLostIsNotSentAgain()
+    {
+        using var link = new DroppingLink(server.Port);
+        using var gateway = new KNmDchgc();
+        gateway.Set_Appserver("localhost", link.Port);
+        Assert.Equal(0, gateway.ProgramLogin(new object[] { "PROG", "", "/apps" }, out _, out _));
+        Run(gateway, "CREATE TABLE lost_replies (id INTEGER)");
+        link.DropNextReply = true;
+        Assert.Throws<COMException>(() => gateway.EjecutarSQL(new object[] { "INSERT INTO lost_replies VALUES (1)", "INSERT" }, out _, out _));
+        link.DropNextReply = true;
+        object owner = null;
+        Assert.Throws<COMException>(() => gateway.AS_ApplyUpdates("lost_replies", new object[] { new object[] { 2 } }, -1, out _, ref owner));
+        Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, Select(gateway, "SELECT id FROM lost_replies ORDER BY id"));
     }
 }
