@@ -4,10 +4,10 @@ using Xunit;
 
 public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerProcess>
 {
-    static KNmDchgc Connect(AppServerProcess server)
+    static KNmDchgc Connect(string port)
     {
         var gateway = new KNmDchgc();
-        gateway.Set_Appserver("localhost", server.Port);
+        gateway.Set_Appserver("localhost", port);
         Assert.Equal(0, gateway.ProgramLogin(new object[] { "PROG", "a,b", "/apps" }, out _, out _));
         return gateway;
     }
@@ -43,7 +43,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void EjecutarSQLRunsStatementsAndReportsSQLiteErrors()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         Run(gateway, "CREATE TABLE sql_rows (id INTEGER, name TEXT)");
         Assert.Equal(0, gateway.EjecutarSQL(new object[] { "INSERT INTO sql_rows VALUES (1, 'uno'), (2, NULL)", "INSERT" }, out object affected, out _));
         Assert.Equal(new object[] { 2 }, affected);
@@ -56,7 +56,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void GenericReturnsTheTableRows()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         Run(gateway, "CREATE TABLE generic_rows (id INTEGER)");
         Run(gateway, "INSERT INTO generic_rows VALUES (7), (8)");
         Assert.Equal(2, gateway.Generic(new object[] { "generic_rows" }, out object rows));
@@ -69,14 +69,14 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void BuscarFechaServidorIsTheServerTime()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         Assert.InRange(gateway.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
     }
 
     [Fact]
     public void ActualizarSalidasChangesTheProgramThatBuscarPathFinds()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         gateway.ActualizarSalidas("OTHER");
         gateway.BuscarPathProgramaArreglo(new object[] { "a" }, "", "U", "user", out object path);
         Assert.Equal(new object[] { "/apps/OTHER" }, path);
@@ -85,7 +85,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void GenerarRMTCommitsAllOrRollsBackAll()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         Run(gateway, "CREATE TABLE rmt_rows (id INTEGER)");
         Assert.Equal(0, gateway.GenerarRMT(new object[] { "INSERT INTO rmt_rows VALUES (1)", "INSERT INTO rmt_rows VALUES (2)" }));
         Assert.Equal(1, gateway.GenerarRMT(new object[] { "INSERT INTO rmt_rows VALUES (3)", "DELETE FROM rmt_rows", "INSERT INTO missing VALUES (4)" }));
@@ -95,7 +95,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void AsignaEmpresaIsGivenToLaterStatements()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         gateway.AsignaEmpresa(new object[] { "ACME" });
         Assert.Equal(new object[] { new object[] { "ACME" } }, Select(gateway, "SELECT @empresa"));
     }
@@ -103,7 +103,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void ProviderDataIsRead()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         Run(gateway, "CREATE TABLE provider_read (id INTEGER, name TEXT)");
         Run(gateway, "INSERT INTO provider_read VALUES (1, 'uno'), (2, 'dos'), (3, 'tres')");
         object owner = "owner";
@@ -125,7 +125,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void ProviderDataIsWritten()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         Run(gateway, "CREATE TABLE provider_write (id INTEGER, name TEXT)");
         object owner = null;
         Assert.Equal(DBNull.Value, gateway.AS_ApplyUpdates("provider_write", new object[] { new object[] { 1, "uno" } }, -1, out int errors, ref owner));
@@ -138,7 +138,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void ServerFaultIsComExceptionAndTheSessionGoesOn()
     {
-        using var gateway = Connect(server);
+        using var gateway = Connect(server.Port);
         object parameters = null, owner = null;
         var fault = Assert.Throws<COMException>(() => gateway.AS_Execute("none", "DELETE FROM no_such_table", ref parameters, ref owner));
         Assert.Contains("no such table: no_such_table", fault.Message);
@@ -149,7 +149,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     [Fact]
     public void DisposeClosesTheSession()
     {
-        var gateway = Connect(server);
+        var gateway = Connect(server.Port);
         gateway.Dispose();
         Assert.Throws<COMException>(() => gateway.BuscarFechaServidor());
     }
@@ -158,7 +158,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     public void ServerRestartIsSurvived()
     {
         using var restarted = new AppServerProcess();
-        using var gateway = Connect(restarted);
+        using var gateway = Connect(restarted.Port);
         restarted.Kill();
         restarted.Start();
         Assert.Empty((object[])gateway.AS_GetProviderNames());
@@ -170,9 +170,7 @@ public class KNmDchgcTests(AppServerProcess server) : IClassFixture<AppServerPro
     public void AWriteWhoseReplyIsLostIsNotSentAgain()
     {
         using var link = new DroppingLink(server.Port);
-        using var gateway = new KNmDchgc();
-        gateway.Set_Appserver("localhost", link.Port);
-        Assert.Equal(0, gateway.ProgramLogin(new object[] { "PROG", "", "/apps" }, out _, out _));
+        using var gateway = Connect(link.Port);
         Run(gateway, "CREATE TABLE lost_replies (id INTEGER)");
         link.DropNextReply = true;
         Assert.Throws<COMException>(() => gateway.EjecutarSQL(new object[] { "INSERT INTO lost_replies VALUES (1)", "INSERT" }, out _, out _));
