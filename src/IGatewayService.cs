@@ -16,7 +16,7 @@ namespace KNmDchgcBD
         /// <summary>
         /// Metodo para inicializar el servidor donde se estan procesando los programas
         /// </summary>
-        void Set_Appserver(string valueA,string valueB);
+        void Set_Appserver(string pStServidor,string pStPuerto);
         
         /// <summary>
         /// Se emplea para inicializar el programa.

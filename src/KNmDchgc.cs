@@ -33,8 +33,8 @@ namespace KNmDchgcBD
         /// The two connection values are kept so InicializaServer can rebuild the channel without
         /// the caller.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         public KNmDchgc()
         {
@@ -294,13 +294,13 @@ namespace KNmDchgcBD
         /// <summary>
         /// Aborts the previous channel, which may be faulted, before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
             if (com != null)
                 (com as IClientChannel).Abort();
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmDchgcWCF>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            com = new ServiceWrapper<IKNmDchgcWCF>(pStServidor, pStPuerto).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -556,7 +556,7 @@ namespace KNmDchgcBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // A login that hits a communication failure or timeout also returns 1.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
