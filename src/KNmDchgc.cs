@@ -72,7 +72,7 @@ namespace KNmDchgcBD
             {
                 //Cuando excede el tiempo de espera, se reconecta sin volver a pedir
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -167,7 +167,7 @@ namespace KNmDchgcBD
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -195,7 +195,7 @@ namespace KNmDchgcBD
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -223,7 +223,7 @@ namespace KNmDchgcBD
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -251,7 +251,7 @@ namespace KNmDchgcBD
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -279,7 +279,7 @@ namespace KNmDchgcBD
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -371,11 +371,11 @@ namespace KNmDchgcBD
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -398,11 +398,11 @@ namespace KNmDchgcBD
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -422,11 +422,11 @@ namespace KNmDchgcBD
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -449,11 +449,11 @@ namespace KNmDchgcBD
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -475,11 +475,11 @@ namespace KNmDchgcBD
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -500,11 +500,11 @@ namespace KNmDchgcBD
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -539,7 +539,7 @@ namespace KNmDchgcBD
             catch (TimeoutException exc)
             {
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -570,7 +570,7 @@ namespace KNmDchgcBD
         /// Shared text used in place of the exception message for timeouts and, in several methods,
         /// communication failures.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         private void OnChannelFaulted(object sender, EventArgs e)
         {
