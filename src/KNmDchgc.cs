@@ -151,8 +151,7 @@ namespace KNmDchgcBD
             }
             try
             {
-                object obtTemp = com.AS_DataRequest(ProviderName, arrDatos);
-                return obtTemp;
+                return com.AS_DataRequest(ProviderName, arrDatos);
             }
             catch (System.ServiceModel.FaultException exc)
             {
@@ -162,8 +161,7 @@ namespace KNmDchgcBD
             {
                 //Si el servidor se cae por un reinicio, se intenta nuevamente
                 InicializaServer();
-                object obtTemp = com.AS_DataRequest(ProviderName, arrDatos);
-                return obtTemp;
+                return com.AS_DataRequest(ProviderName, arrDatos);
             }
             catch (System.TimeoutException exc)
             {
@@ -179,8 +177,7 @@ namespace KNmDchgcBD
         {
             try
             {
-                object obtTemp = com.AS_GetProviderNames();
-                return obtTemp;
+                return com.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException exc)
             {
@@ -190,8 +187,7 @@ namespace KNmDchgcBD
             {
                 //Si el servidor se cae por un reinicio, se intenta nuevamente
                 InicializaServer();
-                object obtTemp = com.AS_GetProviderNames();
-                return obtTemp;
+                return com.AS_GetProviderNames();
             }
             catch (System.TimeoutException exc)
             {
@@ -207,8 +203,7 @@ namespace KNmDchgcBD
         {
             try
             {
-                object obTemp = com.AS_GetParams(ProviderName, ref OwnerData);
-                return obTemp;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException exc)
             {
@@ -218,8 +213,7 @@ namespace KNmDchgcBD
             {
                 //Si el servidor se cae por un reinicio, se intenta nuevamente
                 InicializaServer();
-                object obTemp = com.AS_GetParams(ProviderName, ref OwnerData);
-                return obTemp;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException exc)
             {
@@ -235,8 +229,7 @@ namespace KNmDchgcBD
         {
             try
             {
-                object obTemp = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return obTemp;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException exc)
             {
@@ -246,8 +239,7 @@ namespace KNmDchgcBD
             {
                 //Si el servidor se cae por un reinicio, se intenta nuevamente
                 InicializaServer();
-                object obTemp = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return obTemp;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException exc)
             {
@@ -387,10 +379,7 @@ namespace KNmDchgcBD
         {
             try
             {
-                // The initial value is always overwritten by the service result.
-                DateTime stFechaServidor = new DateTime();
-                stFechaServidor = com.BuscarFechaServidor();
-                return stFechaServidor;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException exc)
             {
@@ -466,8 +455,7 @@ namespace KNmDchgcBD
             try
             {
                 object[] p_dataIN = (object[])pDataIN;
-                int n = com.GenerarRMT(p_dataIN);
-                return n;
+                return com.GenerarRMT(p_dataIN);
             }
             catch (System.ServiceModel.FaultException exc)
             {
